@@ -1,0 +1,12 @@
+namespace ICSharpCode.SharpZipLib.Checksums
+{
+	public interface IChecksum
+	{
+		long Value {
+			get;
+		}
+
+		void Reset();
+		void Update(byte[] buffer, int offset, int count);
+	}
+}

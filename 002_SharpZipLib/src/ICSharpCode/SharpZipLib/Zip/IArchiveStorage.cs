@@ -1,0 +1,7 @@
+namespace ICSharpCode.SharpZipLib.Zip 
+{
+	public interface IArchiveStorage 
+	{
+		void Dispose();
+	}
+}
