@@ -31,16 +31,17 @@ public class SwipeInputProcessor : InputProcessor
 		
 		if (cummulativeChange.y < -distForTrigger)
 		{
-			// Enum arithmetic: RIGHT(2)+7 gives 9 (DOWN), LEFT(5)+7 gives 12, outside the enum;
-			// None(0)+7 gives UP(7). Each +8 case likewise: 0 becomes DOWN(8), RIGHT(2) becomes
-			// 10, LEFT(5) becomes 13.
-			lastReturn += 7;
+			// After a horizontal step in the same call the move is a diagonal; on its own, None(0)+7
+			// gives UP(7), and None(0)+8 below gives DOWN(8).
+			lastReturn = lastReturn == InputResult.input_RIGHT ? InputResult.input_UpRight
+				: lastReturn == InputResult.input_LEFT ? InputResult.input_UpLeft : lastReturn + 7;
 			cummulativeChange.y = 0.0f;
 		}
 		
 		else if(cummulativeChange.y > distForTrigger)
 		{
-			lastReturn += 8;
+			lastReturn = lastReturn == InputResult.input_RIGHT ? InputResult.input_DownRight
+				: lastReturn == InputResult.input_LEFT ? InputResult.input_DownLeft : lastReturn + 8;
 			cummulativeChange.y = 0.0f;
 		}
 		
