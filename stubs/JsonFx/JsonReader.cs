@@ -37,7 +37,7 @@ namespace JsonFx.Json
 
 				case JsonValueKind.Number:
 					int whole;
-					return element.TryGetInt32(out whole) ? whole : element.GetDouble();
+					return element.TryGetInt32(out whole) ? (object)whole : element.GetDouble();
 
 				case JsonValueKind.String:
 					return element.GetString();
