@@ -20,7 +20,7 @@ public class AssetManager : MonoBehaviour
 	public static Texture2D loadedTexture;
 	public static bool doneLoadingTexture = false;
 
-	string[] pathToCytera = 
+	public string[] pathToCytera = 
 	{
 		"https://amps.content-service.example/amps/api/listassets/BH6-BaymaxBlast?language=ge&deviceModel=iphone&pageSize=500"
 	};
@@ -47,8 +47,7 @@ public class AssetManager : MonoBehaviour
 	
 	public void StartAssetUpdate()
 	{
-		doneInitializing = true;
-		percentLoaded = 1f;
+		StartCoroutine(UpdateAssetsAsync(pathToCytera[0]));
 	}
 	
 	void UpdateAssets(string updateFilePath)
@@ -644,7 +643,7 @@ public class AssetManager : MonoBehaviour
 				if(bundleLoc != null)
 				{
 				//Go for it
-					WWW dl = new WWW(bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText);
+					WWW dl = new WWW("file://" + bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText + ".assetBundle");
 					while(!dl.isDone)
 					{
 						yield return 0;
@@ -709,7 +708,7 @@ public class AssetManager : MonoBehaviour
 			if(bundleLoc != null)
 			{
 				//Go for it
-					WWW dl = new WWW(bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText);
+					WWW dl = new WWW("file://" + bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText + ".assetBundle");
 				while(!dl.isDone)
 				{
 					yield return 0;
@@ -763,7 +762,7 @@ public class AssetManager : MonoBehaviour
 			if(bundleLoc != null)
 			{
 				//Go for it
-					WWW dl = new WWW(bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText);
+					WWW dl = new WWW("file://" + bundleLoc.Attributes["Path"].InnerText + assetNode.Attributes["Bundle"].InnerText + ".assetBundle");
 				while(!dl.isDone)
 				{
 					yield return 0;
