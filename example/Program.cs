@@ -3,11 +3,13 @@
 // calls that the game would make; one command a job.
 using System;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 public static class Program
 {
-	const string usage = "usage: input analog|swipe|touchpad X,Y X,Y ...";
+	const string usage = "usage: input analog|swipe|touchpad X,Y X,Y ...\n"
+		+ "       assets DATA_DIR LIST_URL [texture:NAME|movie:NAME|clip:NAME ...]";
 
 	public static int Main(string[] args)
 	{
@@ -15,6 +17,9 @@ public static class Program
 		{
 			case "input":
 				return Input(args);
+
+			case "assets":
+				return Assets(args);
 
 			default:
 				Console.Error.WriteLine(usage);
@@ -65,5 +70,58 @@ public static class Program
 		}
 		manager.ProcessTouch(CHInputState.ENDED, point);
 		return 0;
+	}
+
+	/// <summary>
+	/// Updates the asset store in DATA_DIR from the content list at LIST_URL, then looks up each
+	/// asset named.
+	/// </summary>
+	static int Assets(string[] args)
+	{
+		if(args.Length < 3)
+		{
+			Console.Error.WriteLine(usage);
+			return 1;
+		}
+		Application.persistentDataPath = Directory.CreateDirectory(args[1]).FullName;
+		GameObject store = new GameObject("Assets");
+		AssetManager assets = store.AddComponent<AssetManager>();
+		assets.pathToCytera[0] = args[2];
+		assets.StartAssetUpdate();
+		RunFrames();
+		Console.WriteLine("doneInitializing: " + assets.doneInitializing + ", percentLoaded: " + assets.percentLoaded + ", totalUpdatekB: " + AssetManager.totalUpdatekB);
+		Console.WriteLine(File.ReadAllText(Application.persistentDataPath + "/fileLocs.xml"));
+
+		for(int i = 3; i < args.Length; i++)
+		{
+			string name = args[i].Substring(args[i].IndexOf(':') + 1);
+			if(args[i].StartsWith("movie:"))
+			{
+				Console.WriteLine(args[i] + " -> " + AssetManager.GetMoviePath(name));
+			}
+			else if(args[i].StartsWith("clip:"))
+			{
+				AudioSource source = store.AddComponent<AudioSource>();
+				AssetManager.SetAudioClip(source, name);
+				RunFrames();
+				Console.WriteLine(args[i] + " -> " + (source.clip == null ? "no clip" : "clip " + source.clip.name));
+			}
+			else
+			{
+				Material mat = new Material();
+				AssetManager.SetTexture(mat, name);
+				RunFrames();
+				Texture tex = mat.mainTexture;
+				Console.WriteLine(args[i] + " -> " + (tex == null ? "no texture" : "texture '" + tex.name + "' " + tex.width + "x" + tex.height));
+			}
+		}
+		return 0;
+	}
+
+	static void RunFrames()
+	{
+		while(Coroutine.RunFrame())
+		{
+		}
 	}
 }
