@@ -9,7 +9,8 @@ using UnityEngine;
 public static class Program
 {
 	const string usage = "usage: input analog|swipe|touchpad X,Y X,Y ...\n"
-		+ "       assets DATA_DIR LIST_URL [texture:NAME|movie:NAME|clip:NAME ...]";
+		+ "       assets DATA_DIR LIST_URL [texture:NAME|movie:NAME|clip:NAME ...]\n"
+		+ "       zip URL FOLDER";
 
 	public static int Main(string[] args)
 	{
@@ -20,6 +21,9 @@ public static class Program
 
 			case "assets":
 				return Assets(args);
+
+			case "zip":
+				return Zip(args);
 
 			default:
 				Console.Error.WriteLine(usage);
@@ -115,6 +119,29 @@ public static class Program
 				Console.WriteLine(args[i] + " -> " + (tex == null ? "no texture" : "texture '" + tex.name + "' " + tex.width + "x" + tex.height));
 			}
 		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Downloads the zip at URL and unpacks it into FOLDER, then quits as Unity would.
+	/// </summary>
+	static int Zip(string[] args)
+	{
+		if(args.Length < 3)
+		{
+			Console.Error.WriteLine(usage);
+			return 1;
+		}
+		GameObject downloads = new GameObject("Zip");
+		ZipDownloader zip = downloads.AddComponent<ZipDownloader>();
+		zip.StartCoroutine(zip.DownloadAndProcessZip(args[1], args[2]));
+		RunFrames();
+		Console.WriteLine("successfulDownload: " + zip.successfulDownload + ", percentComplete: " + zip.percentComplete);
+		foreach(string file in Directory.Exists(args[2]) ? Directory.GetFiles(args[2]) : new string[0])
+		{
+			Console.WriteLine(file);
+		}
+		downloads.SendMessage("OnApplicationQuit", null);
 		return 0;
 	}
 
