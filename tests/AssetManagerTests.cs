@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -7,7 +6,6 @@ using Xunit;
 
 public class AssetManagerTests
 {
-	static readonly string placeholder = AppContext.BaseDirectory + "Resources/DefaultTexture.png";
 	string server = Directory.CreateTempSubdirectory().FullName;
 	string data;
 
@@ -15,7 +13,7 @@ public class AssetManagerTests
 	{
 		data = Directory.CreateDirectory(server + "/data").FullName;
 		Application.persistentDataPath = data;
-		File.Copy(placeholder, server + "/Logo.png");
+		File.Copy(Host.placeholder, server + "/Logo.png");
 		File.WriteAllText(server + "/Intro.m4v", "movie");
 		File.WriteAllText(server + "/Sounds.assetBundle", "bundle");
 	}
@@ -38,15 +36,8 @@ public class AssetManagerTests
 		AssetManager assets = new GameObject("Assets").AddComponent<AssetManager>();
 		assets.pathToCytera[0] = "file://" + server + "/list.json";
 		assets.StartAssetUpdate();
-		RunFrames();
+		Host.RunFrames();
 		return assets;
-	}
-
-	static void RunFrames()
-	{
-		while(Coroutine.RunFrame())
-		{
-		}
 	}
 
 	XmlElement FileLocs()
@@ -54,22 +45,6 @@ public class AssetManagerTests
 		XmlDocument doc = new XmlDocument();
 		doc.Load(data + "/fileLocs.xml");
 		return doc.DocumentElement;
-	}
-
-	static string Logged(Action action)
-	{
-		TextWriter stderr = Console.Error;
-		StringWriter log = new StringWriter();
-		Console.SetError(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetError(stderr);
-		}
-		return log.ToString();
 	}
 
 	[Fact]
@@ -85,8 +60,8 @@ public class AssetManagerTests
 
 		Assert.True(assets.doneInitializing);
 		Assert.Equal(1f, assets.percentLoaded);
-		Assert.Equal(5 + new FileInfo(placeholder).Length + 5 + 6, AssetManager.totalUpdatekB);
-		Assert.Equal(File.ReadAllBytes(placeholder), File.ReadAllBytes(data + "/Textures/Logo.png"));
+		Assert.Equal(5 + new FileInfo(Host.placeholder).Length + 5 + 6, AssetManager.totalUpdatekB);
+		Assert.Equal(File.ReadAllBytes(Host.placeholder), File.ReadAllBytes(data + "/Textures/Logo.png"));
 		Assert.Equal("movie", File.ReadAllText(data + "/Movies/Intro.m4v"));
 		Assert.True(File.Exists(data + "/Bundles/Sounds.assetBundle"));
 
@@ -104,7 +79,7 @@ public class AssetManagerTests
 		AssetManager.SetTexture(downloaded, "Logo");
 		AssetManager.SetTexture(fromResources, "DefaultTexture");
 		AssetManager.SetAudioClip(source, "Jingle");
-		RunFrames();
+		Host.RunFrames();
 		Assert.Equal(8, downloaded.mainTexture.width);
 		Assert.Equal("DefaultTexture", fromResources.mainTexture.name);
 		Assert.Equal("Jingle", source.clip.name);
@@ -113,8 +88,8 @@ public class AssetManagerTests
 	[Fact]
 	public void StartAssetUpdate_SkipsAnAssetMissingFromTheListOrNamedOutsideItsFolder()
 	{
-		File.Copy(placeholder, server + "/Escape.png");
-		string log = Logged(() => UpdateFrom("<Assets Version=\"1\">"
+		File.Copy(Host.placeholder, server + "/Escape.png");
+		string log = Host.Logged(() => UpdateFrom("<Assets Version=\"1\">"
 			+ "<Ghost Name=\"Ghost\" Version=\"1\" extension=\"png\"/>"
 			+ "<Escape Name=\"../Escape\" Version=\"1\" extension=\"png\"/>"
 			+ "<Logo Name=\"Logo\" Version=\"1\" extension=\"png\"/>"
@@ -142,11 +117,11 @@ public class AssetManagerTests
 	public void GetTexture_LoadsFromResourcesThenTexturesAndRefusesAFileThatIsNoImage()
 	{
 		Directory.CreateDirectory(data + "/Textures");
-		File.Copy(placeholder, data + "/Textures/Photo.png");
+		File.Copy(Host.placeholder, data + "/Textures/Photo.png");
 		File.WriteAllText(data + "/Textures/Broken.png", "not an image");
 
 		Assert.Equal("DefaultTexture", AssetManager.GetTexture("DefaultTexture").name);
 		Assert.Equal(8, AssetManager.GetTexture("Photo").height);
-		Assert.Contains("ERROR LOADING FILE", Logged(() => Assert.Null(AssetManager.GetTexture("Broken"))));
+		Assert.Contains("ERROR LOADING FILE", Host.Logged(() => Assert.Null(AssetManager.GetTexture("Broken"))));
 	}
 }

@@ -3,9 +3,6 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The engine's frame, Resources folders and data path are shared, as in one game.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class InputTests
 {
 	/// <summary>
@@ -17,9 +14,7 @@ public class InputTests
 		GameObject pad = new GameObject("Input");
 		CHGameInputManager manager = pad.AddComponent<CHGameInputManager>();
 		manager.inputProcessor = pad.AddComponent<T>();
-		while(Coroutine.RunFrame())
-		{
-		}
+		Host.RunFrames();
 		List<InputResult> received = new List<InputResult>();
 		manager.inputCallBack = game => received[received.Count - 1] = game.lastInput;
 		manager.ProcessTouch(CHInputState.BEGAN, new Vector2(xy[0], xy[1]));

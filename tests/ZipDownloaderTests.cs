@@ -57,13 +57,6 @@ public class ZipDownloaderTests
 		}
 	}
 
-	static void RunFrames()
-	{
-		while(Coroutine.RunFrame())
-		{
-		}
-	}
-
 	[Fact]
 	public async Task DownloadAndProcessZip_UnpacksEveryFileFlatAndRemovesTheDownload()
 	{
@@ -73,7 +66,7 @@ public class ZipDownloaderTests
 			Task server = Serve(zip.Length, Task.CompletedTask);
 			ZipDownloader downloader = new GameObject("Zip").AddComponent<ZipDownloader>();
 			downloader.StartCoroutine(downloader.DownloadAndProcessZip(url, folder + "/out"));
-			RunFrames();
+			Host.RunFrames();
 			await server;
 
 			Assert.True(downloader.successfulDownload);
@@ -103,7 +96,7 @@ public class ZipDownloaderTests
 			downloads.SendMessage("OnApplicationPause", true);
 			// The rest is sent at once, so only the pause keeps the zip from being unpacked.
 			release.SetResult();
-			RunFrames();
+			Host.RunFrames();
 
 			Assert.False(downloader.successfulDownload);
 			Assert.False(Directory.Exists(folder + "/out"));
