@@ -4,13 +4,15 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 public static class Program
 {
 	const string usage = "usage: input analog|swipe|touchpad X,Y X,Y ...\n"
 		+ "       assets DATA_DIR LIST_URL [texture:NAME|movie:NAME|clip:NAME ...]\n"
-		+ "       zip URL FOLDER";
+		+ "       zip URL FOLDER\n"
+		+ "       zone RESOURCES_DIR ZONE_XML [TEXTURE ...]";
 
 	public static int Main(string[] args)
 	{
@@ -24,6 +26,9 @@ public static class Program
 
 			case "zip":
 				return Zip(args);
+
+			case "zone":
+				return Zone(args);
 
 			default:
 				Console.Error.WriteLine(usage);
@@ -143,6 +148,45 @@ public static class Program
 		}
 		downloads.SendMessage("OnApplicationQuit", null);
 		return 0;
+	}
+
+	/// <summary>
+	/// Sets up the zone from ZONE_XML in RESOURCES_DIR, loads its textures, then each TEXTURE, and
+	/// dumps them, printing zoneTextures after each step.
+	/// </summary>
+	static int Zone(string[] args)
+	{
+		if(args.Length < 3)
+		{
+			Console.Error.WriteLine(usage);
+			return 1;
+		}
+		Resources.folders.Add(Path.GetFullPath(args[1]));
+		GameZoneAssetHandler zone = new GameObject("Zone").AddComponent<GameZoneAssetHandler>();
+		zone.InitZoneAssets(args[2]);
+		if(zone.zoneTextures == null)
+		{
+			return 1;
+		}
+		PrintZoneTextures("InitZoneAssets", zone);
+		zone.LoadZoneAssets();
+		RunFrames();
+		PrintZoneTextures("LoadZoneAssets", zone);
+		for(int i = 3; i < args.Length; i++)
+		{
+			zone.LoadSpecificTexture(args[i]);
+			PrintZoneTextures("LoadSpecificTexture " + args[i], zone);
+		}
+		zone.DumpUnusedZoneAssets();
+		PrintZoneTextures("DumpUnusedZoneAssets", zone);
+		zone.DumpAllZoneAssets();
+		PrintZoneTextures("DumpAllZoneAssets", zone);
+		return 0;
+	}
+
+	static void PrintZoneTextures(string step, GameZoneAssetHandler zone)
+	{
+		Console.WriteLine(step + ": " + string.Join(", ", zone.zoneTextures.Select(tex => tex == null ? "empty" : tex.name)));
 	}
 
 	static void RunFrames()
