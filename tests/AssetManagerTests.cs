@@ -114,7 +114,7 @@ public class AssetManagerTests
 	}
 
 	[Fact]
-	public void GetTexture_LoadsFromResourcesThenTexturesAndRefusesAFileThatIsNoImage()
+	public void TextureLookUps_LoadFromResourcesThenTexturesAndRefuseAFileThatIsNoImage()
 	{
 		Directory.CreateDirectory(data + "/Textures");
 		File.Copy(Host.placeholder, data + "/Textures/Photo.png");
@@ -123,5 +123,11 @@ public class AssetManagerTests
 		Assert.Equal("DefaultTexture", AssetManager.GetTexture("DefaultTexture").name);
 		Assert.Equal(8, AssetManager.GetTexture("Photo").height);
 		Assert.Contains("ERROR LOADING FILE", Host.Logged(() => Assert.Null(AssetManager.GetTexture("Broken"))));
+
+		Material mat = new Material();
+		AssetManager.SetTextureOnMatFromResources(mat, "DefaultTexture");
+		AssetManager.LoadTexture("DefaultTexture");
+		Assert.Equal("DefaultTexture", mat.mainTexture.name);
+		Assert.Equal("DefaultTexture", AssetManager.loadedTexture.name);
 	}
 }
