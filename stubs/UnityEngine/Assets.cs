@@ -145,6 +145,7 @@ namespace UnityEngine
 
 		static Object LoadFile(string file, Type type)
 		{
+			string name = Path.GetFileNameWithoutExtension(file);
 			Object asset = null;
 			switch(Path.GetExtension(file))
 			{
@@ -154,16 +155,16 @@ namespace UnityEngine
 						GameObject prefab = new GameObject(string.Empty);
 						prefab.renderer = new Renderer();
 						prefab.renderer.sharedMaterial = new Material();
-						prefab.renderer.sharedMaterial.name = Path.GetFileNameWithoutExtension(file);
+						prefab.renderer.sharedMaterial.name = name;
 						asset = prefab;
 					}
 					break;
 
 				case ".png":
-					Texture2D tex = new Texture2D();
-					if(type == typeof(Texture2D) && tex.LoadImage(File.ReadAllBytes(file)))
+					if(type == typeof(Texture2D))
 					{
-						asset = tex;
+						Texture2D tex = new Texture2D();
+						asset = tex.LoadImage(File.ReadAllBytes(file)) ? tex : null;
 					}
 					break;
 
@@ -185,7 +186,7 @@ namespace UnityEngine
 			}
 			if(asset != null)
 			{
-				asset.name = Path.GetFileNameWithoutExtension(file);
+				asset.name = name;
 			}
 			return asset;
 		}
