@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -42,15 +43,20 @@ public class InputTests
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		Directory.CreateDirectory(folder + "/InputInit");
 		File.WriteAllText(folder + "/InputInit/AnalogInputInit.xml", "<AnalogInputInit><HorizontalValue>100</HorizontalValue></AnalogInputInit>");
-		Resources.folders.Insert(0, folder);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		try
 		{
+			// Where a comma is the decimal separator, the shipped bias 1.0 still reads as one.
+			Assert.Equal(new[] { InputResult.input_UP }, Drag<AnalogStickInputProcessor>(0, 0, 40, 60));
+			Resources.folders.Insert(0, folder);
 			Assert.Equal(new[] { InputResult.input_None }, Drag<AnalogStickInputProcessor>(0, 0, 60, 0));
 			Assert.Equal(new[] { InputResult.input_UP }, Drag<AnalogStickInputProcessor>(0, 0, 0, 60));
 		}
 		finally
 		{
 			Resources.folders.Remove(folder);
+			CultureInfo.CurrentCulture = culture;
 		}
 	}
 

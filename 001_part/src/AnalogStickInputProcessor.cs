@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
 
 public class AnalogStickInputProcessor : InputProcessor 
 {
@@ -44,19 +45,19 @@ public class AnalogStickInputProcessor : InputProcessor
 		XmlNode tNode = root["HorizontalValue"];
 		if(tNode != null)
 		{	
-			horizontalDist = float.Parse(tNode.InnerText);
+			horizontalDist = float.Parse(tNode.InnerText, CultureInfo.InvariantCulture);
 		}
 		
 		tNode = root["VerticalValue"];
 		if(tNode != null)
 		{
-			verticalDist = float.Parse(tNode.InnerText);
+			verticalDist = float.Parse(tNode.InnerText, CultureInfo.InvariantCulture);
 		}
 	
 		tNode = root["HorizontalBias"];
 		if(tNode != null)
 		{
-			horizontalBias = float.Parse(tNode.InnerText);
+			horizontalBias = float.Parse(tNode.InnerText, CultureInfo.InvariantCulture);
 		}
 		yield return 0;
 	}
