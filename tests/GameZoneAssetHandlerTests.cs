@@ -37,16 +37,19 @@ public class GameZoneAssetHandlerTests : IDisposable
 	public GameZoneAssetHandlerTests()
 	{
 		Directory.CreateDirectory(folder + "/Cave");
+		Directory.CreateDirectory(folder + "/Textures");
 		File.WriteAllText(folder + "/Cave/Layout.xml", "<Zone>"
 			+ "<Floor Path=\"Cave\" Name=\"Floor\"><Tex TexID=\"_MainTex\" TexName=\"Stone\"/><Tex TexID=\"_Detail\" TexName=\"Moss\"/></Floor>"
 			+ "<Wall Path=\"Cave\" Name=\"Wall\"><Tex TexID=\"_MainTex\" TexName=\"Stone\"/></Wall>"
 			+ "</Zone>");
 		File.WriteAllText(folder + "/Cave/Floor.prefab", string.Empty);
 		File.WriteAllText(folder + "/Cave/Wall.prefab", string.Empty);
-		foreach(string name in new[] { "Stone", "Moss", "Brick" })
+		foreach(string name in new[] { "Stone", "Brick", "Textures/Moss" })
 		{
 			File.Copy(Host.placeholder, folder + "/" + name + ".png");
 		}
+		// Moss is not in Resources but downloaded into the asset store's Textures folder.
+		Application.persistentDataPath = folder;
 		Resources.folders.Add(folder);
 		zone = new GameObject("Zone").AddComponent<Cave>();
 		zone.InitZoneAssets("Cave/Layout");
@@ -100,6 +103,16 @@ public class GameZoneAssetHandlerTests : IDisposable
 		Assert.Equal("Stone", Shown("Floor", "_MainTex"));
 		Assert.Equal("Stone", Shown("Wall", "_MainTex"));
 		Assert.Equal("DefaultTexture", Shown("Floor", "_Detail"));
+
+		// A texture in a folder is named after its file, so it misses the cache; with no free slot it is dropped.
+		File.WriteAllText(folder + "/Cave/Pit.xml", "<Zone><Wall Path=\"Cave\" Name=\"Wall\"><Tex TexID=\"_MainTex\" TexName=\"Cave/Lava\"/></Wall></Zone>");
+		File.Copy(Host.placeholder, folder + "/Cave/Lava.png");
+		Cave pit = new GameObject("Pit").AddComponent<Cave>();
+		pit.InitZoneAssets("Cave/Pit");
+		pit.LoadZoneAssets();
+		Host.RunFrames();
+		pit.LoadSpecificTexture("Cave/Lava");
+		Assert.Equal("DefaultTexture", Shown("Wall", "_MainTex"));
 	}
 
 	[Fact]

@@ -568,6 +568,8 @@ public class AssetManager : MonoBehaviour
 			{
 				//Load it in if it is
 				tex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
+				//Name it after its file, as a texture from Resources is, so that caches find it
+				tex.name = textureName;
 				byte[] bytArr = File.ReadAllBytes(Application.persistentDataPath + "/Textures/" + textureName + ".png");
 				if(!tex.LoadImage(bytArr))
 				{

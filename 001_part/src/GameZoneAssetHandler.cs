@@ -232,7 +232,8 @@ public class GameZoneAssetHandler : MonoBehaviour
 						}
 					}
 					
-					for (int i = 0; i < materials.Length; i++)
+					// If every slot is taken the texture is dropped and no material is changed.
+					for (int i = 0; whichTex != -1 && i < materials.Length; i++)
 					{
 						for (int t = 0; t < materials[i].textures.Length; t++)
 						{
