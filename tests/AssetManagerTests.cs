@@ -29,7 +29,7 @@ public class AssetManagerTests
 		foreach(string file in files)
 		{
 			string path = server + "/" + Path.GetFileName(file);
-			list += ",{\"asset\":\"" + Path.ChangeExtension(file, null) + "\",\"url\":\"file://" + path + "\",\"fileSize\":" + new FileInfo(path).Length + "}";
+			list += ",{\"asset\":\"" + Path.ChangeExtension(file, null) + "\",\"url\":\"file://" + path + "\",\"fileSize\":" + (File.Exists(path) ? new FileInfo(path).Length : 0) + "}";
 		}
 		File.WriteAllText(server + "/list.json", "{\"result\":{\"data\":[" + list + "]}}");
 
@@ -86,20 +86,25 @@ public class AssetManagerTests
 	}
 
 	[Fact]
-	public void StartAssetUpdate_SkipsAnAssetMissingFromTheListOrNamedOutsideItsFolder()
+	public void StartAssetUpdate_SkipsAnAssetMissingFromTheListFailingOrNamedOutsideItsFolderAndKeepsTheOldVersion()
 	{
 		File.Copy(Host.placeholder, server + "/Escape.png");
 		string log = Host.Logged(() => UpdateFrom("<Assets Version=\"1\">"
 			+ "<Ghost Name=\"Ghost\" Version=\"1\" extension=\"png\"/>"
+			+ "<Lost Name=\"Lost\" Version=\"1\" extension=\"png\"/>"
 			+ "<Escape Name=\"../Escape\" Version=\"1\" extension=\"png\"/>"
 			+ "<Logo Name=\"Logo\" Version=\"1\" extension=\"png\"/>"
-			+ "</Assets>", "../Escape.png", "Logo.png"));
+			+ "</Assets>", "../Escape.png", "Lost.png", "Logo.png"));
 
 		Assert.Contains("Ghost is not found", log);
+		Assert.Contains("Lost failed to download", log);
 		Assert.Contains("../Escape has a file name outside", log);
 		Assert.False(File.Exists(data + "/Escape.png"));
+		Assert.False(File.Exists(data + "/Textures/Lost.png"));
 		Assert.True(File.Exists(data + "/Textures/Logo.png"));
 		Assert.Equal("Logo", Assert.Single(FileLocs().ChildNodes.Cast<XmlNode>()).Name);
+		// The old version stays, so the next launch tries the skipped assets again.
+		Assert.Equal("-1", FileLocs().GetAttribute("Version"));
 	}
 
 	[Fact]
@@ -110,6 +115,14 @@ public class AssetManagerTests
 
 		Assert.True(assets.doneInitializing);
 		Assert.False(Directory.Exists(data + "/Textures"));
+		Assert.Equal("<Files Version=\"2\"></Files>", File.ReadAllText(data + "/fileLocs.xml"));
+
+		// Nor when the content list, and so the manifest, cannot be had.
+		assets.pathToCytera[0] = "file://" + server + "/missing.json";
+		assets.doneInitializing = false;
+		assets.StartAssetUpdate();
+		Host.RunFrames();
+		Assert.True(assets.doneInitializing);
 		Assert.Equal("<Files Version=\"2\"></Files>", File.ReadAllText(data + "/fileLocs.xml"));
 	}
 

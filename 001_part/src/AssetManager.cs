@@ -171,9 +171,8 @@ public class AssetManager : MonoBehaviour
 			request = new WWW(xmlManifestPath);
 		}
 		
-		// If no manifest URL was found, request is still null from the earlier Dispose and this
-		// loop throws.
-		while(!request.isDone) 
+		// If no manifest URL was found there is nothing to wait for
+		while(request != null && !request.isDone) 
 		{
 			// Creeps 1% per frame and caps at 23% while the manifest downloads, then jumps to 25%
 			// when done.
@@ -188,10 +187,13 @@ public class AssetManager : MonoBehaviour
 
 
 
-		//Load the XML file from the given path
+		//Load the XML file from the given path; without one, it reads as the oldest version, so nothing is updated
 		XmlDocument updateDoc = new XmlDocument();
-		updateDoc.LoadXml(request.text);
-		request.Dispose();
+		updateDoc.LoadXml(request != null && request.error == null ? request.text : "<Files Version=\"-1\"></Files>");
+		if(request != null)
+		{
+			request.Dispose();
+		}
 		request = null;
 
 
@@ -259,6 +261,7 @@ public class AssetManager : MonoBehaviour
 			// Max with 1 avoids a divide by zero when nothing needs downloading.
 			float divVal = Mathf.Max(newAssets.Count, 1.0f);
 			float perItemVal = 1.0f / divVal;
+			bool skipped = false;
 
 			foreach(XmlNode tn in newAssets)
 			{
@@ -298,6 +301,7 @@ public class AssetManager : MonoBehaviour
 						if(fileIdx == -1)
 						{
 							Debug.LogError(tNode.Attributes["Name"].InnerText + " is not found on AMPs");
+							skipped = true;
 							continue;
 						}
 						
@@ -320,6 +324,16 @@ public class AssetManager : MonoBehaviour
 							yield return 0;
 						}
 						totalDL += fileSize;
+						
+						//Leave a failed download unrecorded, so it is fetched again
+						if(request.error != null)
+						{
+							Debug.LogError(tNode.Attributes["Name"].InnerText + " failed to download: " + request.error);
+							request.Dispose();
+							request = null;
+							skipped = true;
+							continue;
+						}
 						
 						//Save differently depending on the file extension
 						//We should never have a file without a file extension!!!
@@ -451,17 +465,17 @@ public class AssetManager : MonoBehaviour
 				
 				// Saving after each asset keeps finished downloads recorded if the loop stops
 				// partway; the root Version is only raised after all assets, so an interrupted
-				// update is retried next launch.
+				// or incomplete update is retried next launch.
 				assetXML.Save(fileLocPath);
 			}
 			//Cleanup
 			XmlNodeList rootList = assetXML.GetElementsByTagName("Files");
 			
-			if(rootList.Count > 0)
+			if(rootList.Count > 0 && !skipped)
 			{
 				XmlElement rootElement = (XmlElement)(rootList[0]);
-				// Root Version is raised last; assets whose version already matches are never
-				// fetched again.
+				// Root Version is raised last, and only when no asset was missing or failed;
+				// assets whose version already matches are never fetched again.
 				rootElement.SetAttribute("Version", updateRoot.Attributes["Version"].InnerText);
 				assetXML.Save(fileLocPath);
 			}
@@ -723,6 +737,7 @@ public class AssetManager : MonoBehaviour
 				dl = null;
 
 				matToSet.SetTexture(textureChannel, (Texture2D)bundle.Load(assetNode.Name, typeof(Texture2D)));
+				bundle.Unload(false);
 			}
 			else
 			{
@@ -775,6 +790,7 @@ public class AssetManager : MonoBehaviour
 				dl.Dispose();
 				dl = null;
 				sourceToSet.clip = (AudioClip)bundle.Load(assetNode.Name, typeof(AudioClip));
+				bundle.Unload(false);
 			}
 			else
 			{
