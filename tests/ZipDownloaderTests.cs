@@ -37,10 +37,10 @@ public class ZipDownloaderTests
 	}
 
 	/// <summary>
-	/// Answers one request on port 80 with the zip's headers and its first bytes, and the rest once
-	/// release ends.
+	/// Answers one request on port 80 with the status line and headers given, or else the zip's, and
+	/// its first bytes, and the rest once release ends.
 	/// </summary>
-	async Task Serve(int first, Task release)
+	async Task Serve(int first, Task release, string head = null)
 	{
 		using(TcpClient client = await listener.AcceptTcpClientAsync())
 		{
@@ -49,8 +49,8 @@ public class ZipDownloaderTests
 			while(!string.IsNullOrEmpty(await request.ReadLineAsync()))
 			{
 			}
-			byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + zip.Length + "\r\nConnection: close\r\n\r\n");
-			await stream.WriteAsync(head, 0, head.Length);
+			byte[] headers = Encoding.ASCII.GetBytes((head ?? "HTTP/1.1 200 OK\r\nContent-Length: " + zip.Length) + "\r\nConnection: close\r\n\r\n");
+			await stream.WriteAsync(headers, 0, headers.Length);
 			await stream.WriteAsync(zip, 0, first);
 			await release;
 			await stream.WriteAsync(zip, first, zip.Length - first);
@@ -63,9 +63,12 @@ public class ZipDownloaderTests
 		listener.Start();
 		try
 		{
-			Task server = Serve(zip.Length, Task.CompletedTask);
+			// The body comes only once the download has started, as the game goes on meanwhile.
+			TaskCompletionSource release = new TaskCompletionSource();
+			Task server = Serve(0, release.Task);
 			ZipDownloader downloader = new GameObject("Zip").AddComponent<ZipDownloader>();
 			downloader.StartCoroutine(downloader.DownloadAndProcessZip(url, folder + "/out"));
+			release.SetResult();
 			Host.RunFrames();
 			await server;
 
@@ -74,6 +77,42 @@ public class ZipDownloaderTests
 			Assert.Equal("hello", File.ReadAllText(folder + "/out/readme.txt"));
 			Assert.Equal(new string('1', 100000), File.ReadAllText(folder + "/out/level1.dat"));
 			Assert.Equal(2, Directory.GetFileSystemEntries(folder + "/out").Length);
+			Assert.False(File.Exists(folder + "/download.zip"));
+
+			// The same component downloads again.
+			Directory.Delete(folder + "/out", true);
+			server = Serve(zip.Length, Task.CompletedTask);
+			downloader.StartCoroutine(downloader.DownloadAndProcessZip(url, folder + "/out"));
+			Host.RunFrames();
+			await server;
+			Assert.True(downloader.successfulDownload);
+			Assert.Equal("hello", File.ReadAllText(folder + "/out/readme.txt"));
+		}
+		finally
+		{
+			listener.Stop();
+		}
+	}
+
+	[Theory]
+	[InlineData("404 Not Found", true)]
+	[InlineData("200 OK", false)]
+	public async Task DownloadAndProcessZip_FailsOnAnErrorAnswerOrOneWithoutItsLength(string status, bool withLength)
+	{
+		listener.Start();
+		try
+		{
+			Task server = Serve(zip.Length, Task.CompletedTask, "HTTP/1.1 " + status + (withLength ? "\r\nContent-Length: " + zip.Length : string.Empty));
+			ZipDownloader downloader = new GameObject("Zip").AddComponent<ZipDownloader>();
+			Assert.Equal(string.Empty, Host.Logged(() =>
+			{
+				downloader.StartCoroutine(downloader.DownloadAndProcessZip(url, folder + "/out"));
+				Host.RunFrames();
+			}));
+			await server;
+
+			Assert.False(downloader.successfulDownload);
+			Assert.False(Directory.Exists(folder + "/out"));
 			Assert.False(File.Exists(folder + "/download.zip"));
 		}
 		finally

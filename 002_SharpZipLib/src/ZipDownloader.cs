@@ -56,6 +56,8 @@ public class ZipDownloader : MonoBehaviour
 	private IEnumerator DownloadZip(string filePath)
 	{
 		downloadComplete = 0f;
+		bContinueDownloading = true;
+		n = 0;
 		
 		// if filePath is in form "http://www.host.example/zip.zip"
 		if(filePath[0] == 'h')
@@ -95,7 +97,11 @@ public class ZipDownloader : MonoBehaviour
 		Debug.Log(response);
 		
 		Regex reContentLength = new Regex(@"(?<=Content-Length:\s)\d+", RegexOptions.IgnoreCase);
-		contentLength = uint.Parse(reContentLength.Match(response).Value);
+		//Only a 200 answer that gives its length carries the zip
+		if(!Regex.IsMatch(response, @"^HTTP/\S+ 200\s") || !uint.TryParse(reContentLength.Match(response).Value, out contentLength))
+		{
+			bContinueDownloading = false;
+		}
 			
 		if(File.Exists(Application.persistentDataPath + "/download.zip"))
 		{
@@ -104,20 +110,28 @@ public class ZipDownloader : MonoBehaviour
 		dlStream = new FileStream(Application.persistentDataPath + "/download.zip", FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 		
 		buffer = new byte[256 * 1024];
+		IAsyncResult res = null;
+		DateTime readStart = DateTime.Now;
 		
 		while(bContinueDownloading)
 		{
 			try
 			{
-				System.Array.Clear(buffer, 0, buffer.Length);
+				//Start a read, then look each frame whether it is back, so that the game does not wait on the network
+				if(res == null)
+				{
+					System.Array.Clear(buffer, 0, buffer.Length);
 
-				IAsyncResult res = networkStream.BeginRead(buffer, 0, buffer.Length, null, null);
+					res = networkStream.BeginRead(buffer, 0, buffer.Length, null, null);
+					readStart = DateTime.Now;
+				}
 				System.Threading.WaitHandle handle = res.AsyncWaitHandle;
-				bool comp = handle.WaitOne(10000, false);
+				bool comp = handle.WaitOne(0, false);
 
 				if (comp)
 				{
 					read = networkStream.EndRead(res);
+					res = null;
 					if (read == 0)
 					{
 						bContinueDownloading = false;
@@ -125,7 +139,7 @@ public class ZipDownloader : MonoBehaviour
 					n += read;
 					dlStream.Write(buffer, 0, read);
 				}
-				else
+				else if((DateTime.Now - readStart).TotalMilliseconds > 10000)
 				{
 					Debug.Log("NetworkStream timed out");
 					bContinueDownloading = false;
