@@ -97,19 +97,19 @@ public class ZipDownloaderTests
 	[Theory]
 	[InlineData("404 Not Found", true)]
 	[InlineData("200 OK", false)]
-	public async Task DownloadAndProcessZip_FailsOnAnErrorAnswerOrOneWithoutItsLength(string status, bool withLength)
+	public void DownloadAndProcessZip_FailsOnAnErrorAnswerOrOneWithoutItsLength(string status, bool withLength)
 	{
 		listener.Start();
 		try
 		{
-			Task server = Serve(zip.Length, Task.CompletedTask, "HTTP/1.1 " + status + (withLength ? "\r\nContent-Length: " + zip.Length : string.Empty));
+			// The download hangs up on such an answer, while the body may still be on its way.
+			_ = Serve(zip.Length, Task.CompletedTask, "HTTP/1.1 " + status + (withLength ? "\r\nContent-Length: " + zip.Length : string.Empty));
 			ZipDownloader downloader = new GameObject("Zip").AddComponent<ZipDownloader>();
 			Assert.Equal(string.Empty, Host.Logged(() =>
 			{
 				downloader.StartCoroutine(downloader.DownloadAndProcessZip(url, folder + "/out"));
 				Host.RunFrames();
 			}));
-			await server;
 
 			Assert.False(downloader.successfulDownload);
 			Assert.False(Directory.Exists(folder + "/out"));
