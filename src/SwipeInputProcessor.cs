@@ -31,17 +31,16 @@ public class SwipeInputProcessor : InputProcessor
 		
 		if (cummulativeChange.y < -distForTrigger)
 		{
-			// After a horizontal step in the same call the move is a diagonal; on its own, None(0)+7
-			// gives UP(7), and None(0)+8 below gives DOWN(8).
+			// After a horizontal step in the same call the move is a diagonal.
 			lastReturn = lastReturn == InputResult.input_RIGHT ? InputResult.input_UpRight
-				: lastReturn == InputResult.input_LEFT ? InputResult.input_UpLeft : lastReturn + 7;
+				: lastReturn == InputResult.input_LEFT ? InputResult.input_UpLeft : InputResult.input_UP;
 			cummulativeChange.y = 0.0f;
 		}
 		
 		else if(cummulativeChange.y > distForTrigger)
 		{
 			lastReturn = lastReturn == InputResult.input_RIGHT ? InputResult.input_DownRight
-				: lastReturn == InputResult.input_LEFT ? InputResult.input_DownLeft : lastReturn + 8;
+				: lastReturn == InputResult.input_LEFT ? InputResult.input_DownLeft : InputResult.input_DOWN;
 			cummulativeChange.y = 0.0f;
 		}
 		
