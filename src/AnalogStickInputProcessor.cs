@@ -84,7 +84,6 @@ public class AnalogStickInputProcessor : InputProcessor
 		// distance.
 		Vector2 dir = currPos - centerPos;
 		float mag = dir.magnitude;
-		float magx = mag;
 		dir.Normalize();
 		
 		// Both thresholds test the same full drag length, not the x or y part; with the default
@@ -100,7 +99,7 @@ public class AnalogStickInputProcessor : InputProcessor
 		
 		float vert = 0f;
 		
-		if(magx >= verticalDist)
+		if(mag >= verticalDist)
 		{
 			verticalMag = 1.0f;
 		}

@@ -315,7 +315,7 @@ public class AssetManager : MonoBehaviour
 						while(!request.isDone)
 						{
 							//Update the file progress
-							fileProgress = (int)((float)fileSize * request.progress);
+							fileProgress = (int)(fileSize * request.progress);
 							// Overall progress is bytes finished plus the expected share of the
 							// current file, over the total; e.g. 100 done plus half of 200, over
 							// 400, gives 0.5.

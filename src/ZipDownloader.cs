@@ -75,7 +75,7 @@ public class ZipDownloader : MonoBehaviour
 		networkStream = new NetworkStream(client);
 		
 		byte[] bytestoSend = Encoding.Default.GetBytes(query);
-        networkStream.Write(bytestoSend, 0, (int)bytestoSend.Length);
+        networkStream.Write(bytestoSend, 0, bytestoSend.Length);
 		
 		BinaryReader bReader = new BinaryReader(networkStream, Encoding.Default);
 		string response = string.Empty;
