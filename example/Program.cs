@@ -1,6 +1,6 @@
 // Plays Unity's part for the game's scripts: creates game objects, adds the scripts' components so
 // that their Awake runs, runs frames, hands on touches and application messages, and makes the
-// calls that the game would make; one command a job.
+// calls that the game would make; one command for each part.
 using System;
 using System.Globalization;
 using System.IO;
